@@ -1,4 +1,3 @@
-using Syromex.RelyRevertHelper;
 using System;
 
 namespace Syromex.RelyRevertHelper
