@@ -166,17 +166,17 @@ namespace Syromex.RelyRevertHelper
         private static void RevertSkins(string appDir)
         {
             string xmlName = "SkinPngCopyRule.xml";
-            string relyXmlPath = Path.Combine(appDir, xmlName);
-            if (File.Exists(relyXmlPath))
+            string skinXmlPath = Path.Combine(appDir, xmlName);
+            if (File.Exists(skinXmlPath))
             {
                 XmlDocument xmlDoc = new XmlDocument();
                 xmlDoc.XmlResolver = null;
-                xmlDoc.Load(relyXmlPath);
+                xmlDoc.Load(skinXmlPath);
                 XmlNodeList sourceRoots = xmlDoc.DocumentElement.SelectNodes("SourcePng");
                 foreach (XmlElement sourceRoot in sourceRoots)
                 {
-                    string folderName = sourceRoot.GetAttribute("Name");
-                    if (!string.IsNullOrEmpty(folderName))
+                    string pngName = sourceRoot.GetAttribute("Name");
+                    if (!string.IsNullOrEmpty(pngName))
                     {
                         XmlNodeList targetPathNodes = sourceRoot.SelectNodes("TargetPath");
                         foreach (XmlElement targetPathNode in targetPathNodes)
@@ -185,9 +185,9 @@ namespace Syromex.RelyRevertHelper
                             {
                                 // Skin sources are single files looked up under the "same_skin"
                                 // folder.
-                                string sourceDir = Path.Combine(Path.Combine(appDir, "same_skin"), folderName);
-                                string targetDir = Path.Combine(appDir, targetPathNode.InnerText.Trim());
-                                string targetParentDir = Path.GetDirectoryName(targetDir);
+                                string sourcePngPath = Path.Combine(Path.Combine(appDir, "same_skin"), pngName);
+                                string targetPngPath = Path.Combine(appDir, targetPathNode.InnerText.Trim());
+                                string targetParentDir = Path.GetDirectoryName(targetPngPath);
 
                                 if (!Directory.Exists(targetParentDir))
                                 {
@@ -195,7 +195,7 @@ namespace Syromex.RelyRevertHelper
                                 }
                                 // No overwrite flag here: a target that already exists throws and
                                 // that target is left unchanged.
-                                File.Copy(sourceDir, targetDir);
+                                File.Copy(sourcePngPath, targetPngPath);
                                 
 
                             }
@@ -212,12 +212,12 @@ namespace Syromex.RelyRevertHelper
 
                 try
                 {
-                    string newName = relyXmlPath + "_bak";
+                    string newName = skinXmlPath + "_bak";
                     if (File.Exists(newName))
                     {
                         File.Delete(newName);
                     }
-                    File.Move(relyXmlPath, newName);
+                    File.Move(skinXmlPath, newName);
                 }
                 catch (Exception)
                 {
